@@ -66,9 +66,9 @@ namespace mdaTool
             }
             catch (Exception ex)
             {
-                _jsonData.Add(new JProperty("local_agent_unique_id", ""));
-                _jsonData.Add(new JProperty("device_unique_id", ""));
-                _jsonData.Add(new JProperty("version_code", ""));
+                _jsonData["local_agent_unique_id"] = "";
+                _jsonData["device_unique_id"] = "";
+                _jsonData["version_code"] = "";
                 Util.Log("AppendRegisterDataToCloud exception: " + ex.Message);
                 return _jsonData;
             }
@@ -132,10 +132,10 @@ namespace mdaTool
             }
             catch (Exception error)
             {
-                _jsonData.Add(new JProperty("local_agent_unique_id", _localAgentId));
-                _jsonData.Add(new JProperty("device_unique_id", ""));
-                _jsonData.Add(new JProperty("wallpaper_pool_id", ""));
-                _jsonData.Add(new JProperty("status", ""));
+                _jsonData["local_agent_unique_id"] = _localAgentId;
+                _jsonData["device_unique_id"] = "";
+                _jsonData["wallpaper_pool_id"] = "";
+                _jsonData["status"] = "";
                 Util.Log($"WallpaperToCloud exception: {error.Message}");
                 return _jsonData;
             }
@@ -154,9 +154,9 @@ namespace mdaTool
             }
             catch (Exception error)
             {
-                _jsonData.Add(new JProperty("local_agent_unique_id", _localAgentId));
-                _jsonData.Add(new JProperty("device_unique_id", ""));
-                _jsonData.Add(new JProperty("apps", ""));
+                _jsonData["local_agent_unique_id"] = _localAgentId;
+                _jsonData["device_unique_id"] = "";
+                _jsonData["apps"] = "";
                 Util.Log($"AppListToCloud exception: {error.Message}");
                 return _jsonData;
             }

@@ -5,12 +5,15 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
+
+[assembly: InternalsVisibleTo("mdaTool.Tests")]
 
 namespace mdaTool
 {
@@ -65,6 +68,20 @@ namespace mdaTool
         {
             _log.Info(message);
         }
+
+        /// <summary>
+        /// The main window, kept by the running Application rather than in a field here.
+        /// </summary>
+        public static MainWindow MainWindow
+        {
+            get { return System.Windows.Application.Current?.MainWindow as MainWindow; }
+            set { System.Windows.Application.Current.MainWindow = value; }
+        }
+
+        /// <summary>
+        /// The main window's schedule panel.
+        /// </summary>
+        public static actionbar.ActionBarSchedule ActionBarSchedule => MainWindow?.ActionBarScheduleControl;
 
         /// <summary>
         /// The application data folder of mdaTool, ending with a path separator; created if missing.

@@ -87,7 +87,7 @@ namespace mdaTool.Services
             {
                 Util.Log("[Cloud]ItemControlToEmbeddedProjector command:" + command);
 
-                string reply = await Communication.SendCommand(ip, command);
+                string reply = await Communication.SendCommand(ip, command, RS232.PORT_ZALLARO);
 
                 return reply;
             }

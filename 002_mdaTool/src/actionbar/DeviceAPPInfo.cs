@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Iteedee.ApkReader;
 using System.Windows;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using log4net;
-using mdaTool.device;
 using System;
 using System.Text;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using mdaTool.device;
 using System;
 using System.Threading.Tasks;
 
@@ -22,10 +21,10 @@ namespace mdaTool.factory
             DMSDevice device = _factory.CreateDevice(type);
 
             // Primary command set
-            await device.ExexutePrimaryCommand();
+            await device.ExexutePrimaryCommand(_factory._tokenSource);
 
             // Secondary command set
-            await device.ExexuteSecondaryCommand();
+            await device.ExexuteSecondaryCommand(_factory._isSelectedDevice, _factory._isForce, _factory._tokenSource);
         }
 
     }

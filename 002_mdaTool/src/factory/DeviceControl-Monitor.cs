@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ExecuteCommandClient;
 using Newtonsoft.Json.Linq;
 
 namespace mdaTool.factory
@@ -161,8 +160,8 @@ namespace mdaTool.factory
         {
             Util.Log("[Cloud]ItemControlToEmbeddedMonitor model : " + _node.modelName + " - cmd : " + command + " value : "+value);
 
-            return await this._lanCommunicater.ItemControlToEmbeddedMonitor(model: _node.modelName, cmd: command,
-                                                                            value: value, IP: _node.IPAddress);
+            return await this._lanCommunicater.ItemControlToEmbeddedMonitor(modelName: _node.modelName, command: command,
+                                                                            value: value, ip: _node.IPAddress);
         }
     }
 

@@ -1,5 +1,3 @@
-using mdaTool.device;
-
 namespace mdaTool.factory
 {
     /// <summary>
@@ -9,9 +7,9 @@ namespace mdaTool.factory
     class SimpleCommandFactory
     {
         MDATreeNode _node;
-        System.Threading.CancellationTokenSource _tokenSource;
-        bool _isSelectedDevice;
-        bool _isForce;
+        internal System.Threading.CancellationTokenSource _tokenSource;
+        internal bool _isSelectedDevice;
+        internal bool _isForce;
 
         public SimpleCommandFactory(MDATreeNode node,
             System.Threading.CancellationTokenSource tokenSource,
@@ -28,7 +26,7 @@ namespace mdaTool.factory
 
         /// <summary>
         /// Returns null for any type other than "monitor", "projector" or "wps", and callers must
-        /// handle that. The monitor device is given no cancellation token.
+        /// handle that. CommandStore hands the token and flags to both passes.
         /// </summary>
         public DMSDevice CreateDevice(string type)
         {
@@ -36,15 +34,15 @@ namespace mdaTool.factory
 
             if (type == "monitor")
             {
-                device = new MonitorDevice(_node, _isSelectedDevice, _isForce);
+                device = new MonitorDevice(_node);
             }
             else if (type == "projector")
             {
-                device = new ProjectorDevice(_node, _tokenSource, _isSelectedDevice, _isForce);
+                device = new ProjectorDevice(_node);
             }
             else if (type == "wps")
             {
-                device = new WPSDevice(_node, _tokenSource, _isSelectedDevice, _isForce);
+                device = new WPSDevice(_node);
             }
 
             return device;

@@ -1,4 +1,3 @@
-using ExecuteCommandClient;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Threading;
