@@ -255,7 +255,7 @@ namespace mdaTool.factory
                         node.pictureMode = await MdaCommand.Instance.GetPictureModeByCommand(node.modelName, "Picture Mode", node.IPAddress, node.inputSource);                        
 
                         //[M137] Device Run Time
-                        node.DeviceRuntime = await MdaCommand.Instance.GetValueByCommand(node.modelName, "Operation Time", node.IPAddress, 10);
+                        node.DeviceRuntime = await MdaCommand.Instance.GetValueByCommand(node.modelName, "Operation Time", node.IPAddress, 10, 4660);
                         // device version - [M137, LP2]
                         node.DeviceVersion = await MdaCommand.Instance.AyncRead(Util.ZALLARO_MONITOR_FIRMWARE, node.IPAddress);
 
