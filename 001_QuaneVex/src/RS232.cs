@@ -224,22 +224,22 @@ namespace QuaneVex
             // ends with "SEND ERROR." after 3 seconds.
             switch (Command)
             {
-                case (int)Commands.modelname:
+                case (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_MODELNAME:
                     DataSend(Client, ZALLARO_MODELNAME);
                     break;
-                case (int)Commands.poweron:
+                case (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_POWERON:
                     DataSend(Client, ZALLARO_POWERON);
                     break;
-                case (int)Commands.poweroff:
+                case (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_POWEROFF:
                     DataSend(Client, ZALLARO_POWEROFF);
                     break;
-                case (int)Commands.blankon:
+                case (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_BLANKON:
                     DataSend(Client, ZALLARO_BLANKON);
                     break;
-                case (int)Commands.blankoff:
+                case (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_BLANKOFF:
                     DataSend(Client, ZALLARO_BLANKOFF);
                     break;
-                case (int)Commands.powerstatus:
+                case (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_POWERSTATUS:
                     DataSend(Client, ZALLARO_POWERSTATUS);
                     break;
             }
