@@ -1,10 +1,7 @@
 using mdaTool.actionbar;
 using mdaTool.pop;
-using mdaTool.sidebar;
-using mdaTool.UserController;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ScheduleManagement;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -512,6 +509,9 @@ namespace mdaTool
                 private void CountPowerOnNextTime()
                 {
                     _powerOnTime = DateTime.MaxValue;
+                    // Without power-on checked, the on time stays DateTime.MaxValue and never
+                    // fires, as for power-off.
+                    if (!Info.IsPowerOnChecked) return;
                     // The date comes from StartDate and the time of day from PowerOnTime, with
                     // seconds forced to zero so it can match the truncated tick time.
                     DateTime start = new DateTime(Info.StartDate.Year, Info.StartDate.Month, Info.StartDate.Day, Info.PowerOnTime.Hour, Info.PowerOnTime.Minute, 0);

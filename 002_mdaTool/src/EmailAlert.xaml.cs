@@ -191,8 +191,8 @@ namespace mdaTool
         }
 
         /// <summary>
-        /// Runs when SendAsync finishes. A non-null Error counts as failure and stops before the
-        /// success message.
+        /// Runs when SendAsync finishes. A cancelled send or a non-null Error counts as failure and
+        /// stops before the success message.
         /// </summary>
         private void SendCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
@@ -204,8 +204,7 @@ namespace mdaTool
             {
                 Console.WriteLine("[{0}] Send canceled.", token);
                 showSentTestResult(false);
-
-                
+                return;
             }
             if (e.Error != null)
             {

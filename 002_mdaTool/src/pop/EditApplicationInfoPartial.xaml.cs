@@ -49,7 +49,7 @@ namespace mdaTool.pop
             {
                 // For 3 devices out of 10 this reads "Installed_devices: 3 (out of 10)" with both
                 // labels translated; the total is not checked against the count.
-                return $"{CultureHelper.Translate("Installed_devices")}: {_installedDevices.Count} ({CultureHelper.Translate("out of")} {_total})";
+                return $"{CultureHelper.Translate("Installed_devices")}: {_installedDevices.Count} ({CultureHelper.Translate("out_of")} {_total})";
             }
         }
 
