@@ -55,6 +55,12 @@ namespace mdaTool
         {
             InitializeComponent();
             _errorReport = new ErrorReport();
+            // The report keeps its list while hidden, so closing it only hides it.
+            _errorReport.Closing += (sender, e) =>
+            {
+                e.Cancel = true;
+                _errorReport.Hide();
+            };
             LoadDeviceList();
             BuildTree();
             DeviceGrid.ItemsSource = _devices;
@@ -189,7 +195,7 @@ namespace mdaTool
         public void UpdateActionBarInfoDescription(string deviceName, string oldDescription, string newDescription)
         {
             var node = _devices.FirstOrDefault(device => device.DeviceName == deviceName);
-            if (node == null || node.Description != oldDescription)
+            if (node == null)
             {
                 return;
             }
@@ -526,6 +532,7 @@ namespace mdaTool
                 _polling = false;
             }
             DeviceGrid.Items.Refresh();
+            SelectedDeviceList = _selectedNodes.Select(ToDeviceInformation).ToList();
             ShowDeviceInfo();
             CollectErrors();
         }
