@@ -16,6 +16,19 @@ STATE = {
     "highaltitude": "OFF",
     "standbynet": "OFF",
     "standbymnt": "OFF",
+    # keys of the projector and WPS models in 002_mdaTool/models.json, and the identity queries
+    "macaddr": "00:1A:2B:3C:4D:5E",
+    "sour": "HDMI1",
+    "ltim": "1200",
+    "lampm": "NORMAL",
+    "vol": "10",
+    "mute": "OFF",
+    "appmod": "STD",
+    "asp": "AUTO",
+    "bri": "50",
+    "sn": "ZP0000001",
+    "os": "ANDROID",
+    "fwver": "V1.0.0",
 }
 LOCK = threading.Lock()
 PACKET_SIZE = 61440 - 12
