@@ -31,7 +31,6 @@ STATE = {
     "fwver": "V1.0.0",
 }
 LOCK = threading.Lock()
-PACKET_SIZE = 61440 - 12
 ARGS = None
 
 

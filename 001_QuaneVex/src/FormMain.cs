@@ -16,7 +16,8 @@ namespace QuaneVex
         const string CommandPrefix = "ENUM_CJOB4RS232_TYPE_";
 
         /// <summary>
-        /// Status text for each ENUM_CJOB4TRANFER_WORK_TYPE message, from 10001 to 10018.
+        /// Status text for each ENUM_CJOB4TRANFER_WORK_TYPE message, from 10001 to 10018. WndProc
+        /// shows 10005, 10006 and 10008 from their lParam instead.
         /// </summary>
         static string[] StatusText =
         {
@@ -24,8 +25,8 @@ namespace QuaneVex
             "Projector in download mode.",
             "Flash information sent.",
             "Image information sent, erasing flash...",
-            "Transferring",
-            "Transferring...",
+            "",
+            "",
             "Firmware update success.",
             "",
             "Error: projector can't switch into download mode.",
