@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using log4net;
@@ -13,15 +12,13 @@ using log4net.Appender;
 using log4net.Config;
 using log4net.Layout;
 
-[assembly: InternalsVisibleTo("mdaTool.Tests")]
-
 namespace mdaTool
 {
     /// <summary>
     /// Shared helpers of mdaTool: logging, device classification, this PC's identity, the fixed
     /// ZallaRo device commands and the stored-password encoding. It keeps no field of a WPF type.
     /// </summary>
-    public static partial class Util
+    public static class Util
     {
         // Sub types of the model-definition file (response.devices[0].sub_type). Only "Android"
         // runs the client agent; a "Combo" projector becomes "Android" when its Android side is up.
