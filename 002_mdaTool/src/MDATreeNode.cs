@@ -16,7 +16,6 @@ namespace mdaTool
         public string modelName { get; set; } = "";
         public string SubType { get; set; } = "";
         public string Panel { get; set; } = "";
-        public string UniqueId { get; set; } = "";
         public string DeviceID { get; set; } = "";
         public string IPAddress { get; set; } = "";
         public string subnetMask { get; set; } = "N/A";

@@ -22,9 +22,9 @@ namespace mdaTool
     {
         // Sub types of the model-definition file (response.devices[0].sub_type). Only "Android"
         // runs the client agent; a "Combo" projector becomes "Android" when its Android side is up.
-        public const string SUBTYPE_EMBEDDED = "Embedded";
-        public const string SUBTYPE_COMBO = "Combo";
-        public const string SUBTYPE_ANDROID = "Android";
+        private const string SUBTYPE_EMBEDDED = "Embedded";
+        private const string SUBTYPE_COMBO = "Combo";
+        private const string SUBTYPE_ANDROID = "Android";
 
         // ZallaRo text queries (TCP 8000); a reader returns the part between '=' and '#'.
         public static readonly string ZALLARO_PROJECTOR_SERIALNUMBER_CMD = "*sn=?#";
