@@ -86,42 +86,41 @@ def answer(request):
     return b"801r" + bytes([code]) + payload.encode("ascii") + b"\r"
 
 
+def requests(sock):
+    """The CR-terminated requests a connection sends, until it closes."""
+    pending = b""
+    while True:
+        data = sock.recv(1024)
+        if not data:
+            return
+        pending += data
+        while b"\r" in pending:
+            request, pending = pending.split(b"\r", 1)
+            yield request
+
+
 class MonitorHandler(socketserver.BaseRequestHandler):
     def handle(self):
-        pending = b""
-        while True:
-            data = self.request.recv(1024)
-            if not data:
-                return
-            pending += data
-            while b"\r" in pending:
-                request, pending = pending.split(b"\r", 1)
-                request = request.lstrip(b"\n")
-                if request:
-                    self.request.sendall(answer(request))
+        for request in requests(self.request):
+            request = request.lstrip(b"\n")
+            if request:
+                self.request.sendall(answer(request))
 
 
 class PJLinkHandler(socketserver.BaseRequestHandler):
     def handle(self):
         self.request.sendall(b"PJLINK 0\r")
-        pending = b""
-        while True:
-            data = self.request.recv(1024)
-            if not data:
-                return
-            pending += data
-            while b"\r" in pending:
-                request, pending = pending.split(b"\r", 1)
-                command, _, value = request.decode("ascii", "replace").strip().partition(" ")
-                with LOCK:
-                    if command.upper() == "%1POWR" and value in ("0", "1"):
-                        STATE["pjlink_power"] = int(value)
-                        reply = "%1POWR=OK"
-                    elif command.upper() == "%1POWR" and value == "?":
-                        reply = "%%1POWR=%d" % STATE["pjlink_power"]
-                    else:
-                        reply = command[:6] + "=ERR1"
-                self.request.sendall(reply.encode("ascii") + b"\r")
+        for request in requests(self.request):
+            command, _, value = request.decode("ascii", "replace").strip().partition(" ")
+            with LOCK:
+                if command.upper() == "%1POWR" and value in ("0", "1"):
+                    STATE["pjlink_power"] = int(value)
+                    reply = "%1POWR=OK"
+                elif command.upper() == "%1POWR" and value == "?":
+                    reply = "%%1POWR=%d" % STATE["pjlink_power"]
+                else:
+                    reply = command[:6] + "=ERR1"
+            self.request.sendall(reply.encode("ascii") + b"\r")
 
 
 class Server(socketserver.ThreadingTCPServer):
