@@ -351,6 +351,10 @@ namespace mdaTool
         // has none or nothing came within wait ms.
         private static async Task<string> ZallaRoSend(string command, string ip, CancellationTokenSource tokenSource, int wait)
         {
+            if (tokenSource != null && tokenSource.IsCancellationRequested)
+            {
+                return null;
+            }
             var send = RS232.AyncSendCommand(ip, command, RS232.PORT_ZALLARO);
             if (await Task.WhenAny(send, Task.Delay(wait, tokenSource?.Token ?? CancellationToken.None)) != send)
             {
