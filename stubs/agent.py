@@ -12,6 +12,8 @@ import json
 import socketserver
 import sys
 
+from projector import Server
+
 PORT = 5566
 
 
@@ -39,11 +41,6 @@ class AgentHandler(socketserver.BaseRequestHandler):
         else:
             print("agent: unreadable message %r" % data[:200], flush=True)
         self.request.sendall(b"OK" if ok else b"FAILED")
-
-
-class Server(socketserver.ThreadingTCPServer):
-    allow_reuse_address = True
-    daemon_threads = True
 
 
 if __name__ == "__main__":

@@ -13,6 +13,8 @@ import os
 import socketserver
 import threading
 
+from projector import Server, requests
+
 MODELS = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "002_mdaTool", "models.json")
 # Info codes of the monitor protocol (read only).
 INFO = {0x70: "00:11:22:33:44:55", 0x71: "00:00:00:00:00:00", 0x72: "ZM55A-0001", 0x73: "V1.0.0",
@@ -86,22 +88,9 @@ def answer(request):
     return b"801r" + bytes([code]) + payload.encode("ascii") + b"\r"
 
 
-def requests(sock):
-    """The CR-terminated requests a connection sends, until it closes."""
-    pending = b""
-    while True:
-        data = sock.recv(1024)
-        if not data:
-            return
-        pending += data
-        while b"\r" in pending:
-            request, pending = pending.split(b"\r", 1)
-            yield request
-
-
 class MonitorHandler(socketserver.BaseRequestHandler):
     def handle(self):
-        for request in requests(self.request):
+        for request in requests(self.request, b"\r"):
             request = request.lstrip(b"\n")
             if request:
                 self.request.sendall(answer(request))
@@ -110,7 +99,7 @@ class MonitorHandler(socketserver.BaseRequestHandler):
 class PJLinkHandler(socketserver.BaseRequestHandler):
     def handle(self):
         self.request.sendall(b"PJLINK 0\r")
-        for request in requests(self.request):
+        for request in requests(self.request, b"\r"):
             command, _, value = request.decode("ascii", "replace").strip().partition(" ")
             with LOCK:
                 if command.upper() == "%1POWR" and value in ("0", "1"):
@@ -121,11 +110,6 @@ class PJLinkHandler(socketserver.BaseRequestHandler):
                 else:
                     reply = command[:6] + "=ERR1"
             self.request.sendall(reply.encode("ascii") + b"\r")
-
-
-class Server(socketserver.ThreadingTCPServer):
-    allow_reuse_address = True
-    daemon_threads = True
 
 
 def main():

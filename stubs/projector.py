@@ -49,19 +49,25 @@ def answer(request):
         return "*%s=%s#" % (key.upper(), STATE[key])
 
 
+def requests(sock, end):
+    """The requests up to the terminator end that a connection sends, until it closes."""
+    pending = b""
+    while True:
+        data = sock.recv(1024)
+        if not data:
+            return
+        pending += data
+        while end in pending:
+            request, pending = pending.split(end, 1)
+            yield request
+
+
 class TextHandler(socketserver.BaseRequestHandler):
     def handle(self):
-        pending = ""
-        while True:
-            data = self.request.recv(1024)
-            if not data:
-                return
-            pending += data.decode("ascii", "replace")
-            while "#" in pending:
-                request, pending = pending.split("#", 1)
-                request = request.strip()
-                if request:
-                    self.request.sendall(answer(request).encode("ascii"))
+        for request in requests(self.request, b"#"):
+            request = request.decode("ascii", "replace").strip()
+            if request:
+                self.request.sendall(answer(request).encode("ascii"))
 
 
 def frame(cmd, payload):
