@@ -189,7 +189,7 @@ namespace mdaTool
             var result = await Send(ip, Command, port);
             // Send returns an empty array only when connecting or sending fails; otherwise it
             // returns its full 256-byte buffer.
-            return result.Length == 0 ? "" : Util.Convert2ASCII(result);
+            return result.Length == 0 ? "" : RS232.Convert2ASCII(result);
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace mdaTool
                 byte byte_07 = Convert.ToByte(Convert.ToInt32(ct2, 16));
                 buf[7] = byte_07;
 
-                return Util.Convert2ASCII(await Send(ip, buf, port));
+                return RS232.Convert2ASCII(await Send(ip, buf, port));
             }
             return "Command Length is not matched";
 
@@ -284,7 +284,7 @@ namespace mdaTool
                 await Task.WhenAny(reader.ReadAsync(recvChars, 0, 256), Task.Delay(3000));
                 client.Close();
                 // Encoding.ASCII turns characters above 0x7F into '?'.
-                return Util.Convert2ASCII(Encoding.ASCII.GetBytes(recvChars));
+                return RS232.Convert2ASCII(Encoding.ASCII.GetBytes(recvChars));
             }
             catch (Exception e)
             {

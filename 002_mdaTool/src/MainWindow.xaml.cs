@@ -101,26 +101,6 @@ namespace mdaTool
 
         private IEnumerable<MDATreeNode> Groups => _nodes.Where(node => node.nodeClass == "group");
 
-        public static IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
-        {
-            if (depObj == null)
-            {
-                yield break;
-            }
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
-            {
-                var child = VisualTreeHelper.GetChild(depObj, i);
-                if (child is T found)
-                {
-                    yield return found;
-                }
-                foreach (var descendant in FindVisualChildren<T>(child))
-                {
-                    yield return descendant;
-                }
-            }
-        }
-
         #region Device list and tree
 
         private static string DeviceListPath => Util.MdaFolderPath + DeviceListFile;

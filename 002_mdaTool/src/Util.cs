@@ -112,8 +112,6 @@ namespace mdaTool
             return MdaCommand.Instance.models[modelName].response.devices[0].sub_type;
         }
 
-        public static string Convert2ASCII(byte[] bytes) => RS232.Convert2ASCII(bytes);
-
         /// <summary>
         /// The IPv4 address of the first working network interface other than loopback, else
         /// 127.0.0.1.

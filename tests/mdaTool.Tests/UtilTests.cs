@@ -11,7 +11,7 @@ namespace mdaTool.Tests
             var buffer = new byte[256];
             Encoding.ASCII.GetBytes("*POW=ON#").CopyTo(buffer, 0);
             buffer[20] = (byte)'x';
-            Assert.Equal("*POW=ON#", Util.Convert2ASCII(buffer));
+            Assert.Equal("*POW=ON#", RS232.Convert2ASCII(buffer));
         }
 
         [Fact]

@@ -48,8 +48,6 @@ namespace mdaTool.Properties
         public static string Data_lost_Text1 => ResourceManager.GetString("Data_lost_Text1", resourceCulture);
         public static string Delete_Scheduled_Task => ResourceManager.GetString("Delete_Scheduled_Task", resourceCulture);
         public static string Device_Time_Information => ResourceManager.GetString("Device_Time_Information", resourceCulture);
-        public static string Device_Update_Failed => ResourceManager.GetString("Device_Update_Failed", resourceCulture);
-        public static string Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again => ResourceManager.GetString("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again", resourceCulture);
         public static string DeviceText => ResourceManager.GetString("DeviceText", resourceCulture);
         public static string Do_you_want_to_enable_the_scheduled_task_right_away => ResourceManager.GetString("Do_you_want_to_enable_the_scheduled_task_right_away", resourceCulture);
         public static string Duplicated_Name_Message => ResourceManager.GetString("Duplicated_Name_Message", resourceCulture);
@@ -70,14 +68,12 @@ namespace mdaTool.Properties
         public static string IP_Address_Details => ResourceManager.GetString("IP_Address_Details", resourceCulture);
         public static string It_is_important_to_make_sure_the_Device_Time_is_set_correctly_Please_have_a_check => ResourceManager.GetString("It_is_important_to_make_sure_the_Device_Time_is_set_correctly_Please_have_a_check", resourceCulture);
         public static string MenuEdit => ResourceManager.GetString("MenuEdit", resourceCulture);
-        public static string No_Internet_Connection => ResourceManager.GetString("No_Internet_Connection", resourceCulture);
         public static string Off_ => ResourceManager.GetString("Off_", resourceCulture);
         public static string On_ => ResourceManager.GetString("On_", resourceCulture);
         public static string On_device_Daily_Scheduling_is_operated_based_on_the_time_clock_setting_in_the_device => ResourceManager.GetString("On_device_Daily_Scheduling_is_operated_based_on_the_time_clock_setting_in_the_device", resourceCulture);
         public static string out_of => ResourceManager.GetString("out_of", resourceCulture);
         public static string Please_call_the_customer_care_and_provide_the_encoded_information_below_for_a_password_unlock => ResourceManager.GetString("Please_call_the_customer_care_and_provide_the_encoded_information_below_for_a_password_unlock", resourceCulture);
         public static string Please_check_whether_ZALLAROEasyFWUpdaterexe_does_exist_or_not => ResourceManager.GetString("Please_check_whether_ZALLAROEasyFWUpdaterexe_does_exist_or_not", resourceCulture);
-        public static string Please_check_your_network_condition_and_try_again => ResourceManager.GetString("Please_check_your_network_condition_and_try_again", resourceCulture);
         public static string Please_confirm_the_operation => ResourceManager.GetString("Please_confirm_the_operation", resourceCulture);
         public static string Please_enter_the_new_description_for => ResourceManager.GetString("Please_enter_the_new_description_for", resourceCulture);
         public static string Please_enter_the_new_name_for => ResourceManager.GetString("Please_enter_the_new_name_for", resourceCulture);
@@ -89,7 +85,6 @@ namespace mdaTool.Properties
         public static string The_entered_name_is_already_in_use_Please_use_a_different_one_instead => ResourceManager.GetString("The_entered_name_is_already_in_use_Please_use_a_different_one_instead", resourceCulture);
         public static string the_task_is_already_saved => ResourceManager.GetString("the_task_is_already_saved", resourceCulture);
         public static string This_cannot_be_undone_Please_confirm_the_operation => ResourceManager.GetString("This_cannot_be_undone_Please_confirm_the_operation", resourceCulture);
-        public static string This_operation_requires_internet_connection => ResourceManager.GetString("This_operation_requires_internet_connection", resourceCulture);
         public static string Title_Add_schedule_task => ResourceManager.GetString("Title_Add_schedule_task", resourceCulture);
         public static string Title_Data_lost => ResourceManager.GetString("Title_Data_lost", resourceCulture);
         public static string Title_Duplicated_Name => ResourceManager.GetString("Title_Duplicated_Name", resourceCulture);
