@@ -18,6 +18,7 @@ STATE = {
     "standbymnt": "OFF",
     # keys of the projector and WPS models in 002_mdaTool/models.json, and the identity queries
     "macaddr": "00:1A:2B:3C:4D:5E",
+    "error": "NONE",  # error state: NONE, SYSTEM, LAMP, FAN or TEMP
     "sour": "HDMI1",
     "ltim": "1200",
     "lampm": "NORMAL",

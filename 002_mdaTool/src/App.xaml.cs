@@ -6,8 +6,8 @@ namespace mdaTool
     /// <summary>
     /// The start: applies the saved language, then asks for the local password when one is set,
     /// else opens the main window the way LoginDialog does after a login. The application ends
-    /// only through Shutdown (the tray's Exit or the login's Cancel), as the main window hides on
-    /// close.
+    /// through Shutdown (the tray's Exit or the login's Cancel) or when the login is closed with
+    /// its X, the last window; the main window only hides on close, so it keeps the program alive.
     /// </summary>
     public partial class App : Application
     {

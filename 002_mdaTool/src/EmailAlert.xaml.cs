@@ -233,7 +233,7 @@ namespace mdaTool
                 smtp.SendAsync(mail, "MDA");
 
             }
-            catch (SmtpException e1)
+            catch (Exception e1) when (e1 is SmtpException || e1 is InvalidOperationException)
             {
                 string sendError = "Mail cannot be sent because of the server problem:";
                 sendError += e1.Message;

@@ -522,7 +522,7 @@ namespace mdaTool
             bool added = false;
             foreach (var node in _devices.Where(node => node.errorWarning != "N/A" && node.errorWarning != ""))
             {
-                added |= _errorReport.Add(new ErrorInfo
+                if (_errorReport.Add(new ErrorInfo
                 {
                     Name = node.DeviceName,
                     Model = node.modelName,
@@ -530,7 +530,15 @@ namespace mdaTool
                     Input = node.inputSource,
                     Error = node.errorWarning,
                     Time = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"),
-                });
+                }))
+                {
+                    added = true;
+                    // A new error is mailed once when the alert of its category is on.
+                    if (MdaCommand.Instance.ledErrorMapping.ContainsKey(node.errorWarning) && EmailAlert.CheckError(node.errorWarning))
+                    {
+                        EmailAlert.sendEmailToReceivers("Device: " + node.DeviceName + "\nIP: " + node.IPAddress + "\nError: " + node.errorWarning, "Device error: " + node.errorWarning);
+                    }
+                }
             }
             if (added)
             {
@@ -620,7 +628,8 @@ namespace mdaTool
 
         /// <summary>
         /// "Save" keeps the edited function; "Send" sends it to every selected device: ZallaRo
-        /// text on the ZallaRo port, hex bytes on the function's port. The replies are shown.
+        /// text on the ZallaRo port (a ZallaRo monitor gets the "801" frame of the direct command
+        /// on 4660), hex bytes on the function's port. The replies are shown.
         /// </summary>
         private async void MenuSavedFuncItem_Click(object sender, RoutedEventArgs e)
         {
@@ -637,9 +646,11 @@ namespace mdaTool
                 var replies = new List<string>();
                 foreach (var device in devices)
                 {
-                    string reply = func.IsZallaRo
-                        ? await RS232.AyncSendCommand(device.IP, func.Command, RS232.PORT_ZALLARO)
-                        : await Communication.SendCommand(device.IP, HexToBytes(func.Command), func.Port);
+                    string reply = !func.IsZallaRo
+                        ? await Communication.SendCommand(device.IP, HexToBytes(func.Command), func.Port)
+                        : Util.IsMonitor(device.DeviceType)
+                            ? await Communication.DirectSendCommand(device.IP, func.Command, 4660)
+                            : await RS232.AyncSendCommand(device.IP, func.Command, RS232.PORT_ZALLARO);
                     replies.Add(device.Name + ": " + reply);
                 }
                 new Dialog(func.Name, string.Join("\n", replies)) { Owner = this }.ShowDialog();
@@ -687,6 +698,8 @@ namespace mdaTool
             if (_notifyPasswordWindow == null)
             {
                 _notifyPasswordWindow = new NotifyPasswordWindow(this);
+                // Its X closes it for good; the next open makes a new one.
+                _notifyPasswordWindow.Closed += (sender, e) => _notifyPasswordWindow = null;
             }
             _notifyPasswordWindow.Show();
             _notifyPasswordWindow.Activate();

@@ -159,6 +159,23 @@ namespace mdaTool.Tests
         }
 
         [Fact]
+        public async Task PollProjector_ReadsErrorState()
+        {
+            var state = ProjectorState();
+            state["error"] = "LAMP";
+            var node = Node("projector", Projector, "127.0.0.31");
+            using (FakeDevice.ZallaRo(node.IPAddress, state))
+            {
+                await Poll(node);
+                Assert.Equal("Lamp Error", node.errorWarning);
+
+                state["error"] = "NONE";
+                await Poll(node);
+                Assert.Equal("N/A", node.errorWarning);
+            }
+        }
+
+        [Fact]
         public async Task PollWps_ReadsIdentityWhileOn_KeepsValuesWithoutDevice()
         {
             var node = Node("wps", Wps, "127.0.0.22");

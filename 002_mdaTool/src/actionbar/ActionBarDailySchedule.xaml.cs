@@ -73,9 +73,8 @@ namespace mdaTool.actionbar
 
             if (editDailySchedule.DialogResult == true)
             {
-                // DeviceTime is parsed after the dialog closes, so the value left in it is what
-                // gets sent. Parsing follows the current culture, and "n/a" throws
-                // FormatException.
+                // DeviceTime is parsed after the dialog closes: Save has set it to the chosen date
+                // and time, which is what gets sent. Parsing follows the current culture.
                 DateTime time = DateTime.Parse(DeviceTime);
                 // apply in device
                 await MdaCommand.Instance.SetRTCCommand(DeviceModel, "RTC Year", time.Year.ToString().Substring(2), DeviceIP);

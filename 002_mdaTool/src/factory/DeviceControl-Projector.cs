@@ -76,6 +76,8 @@ namespace mdaTool.factory
             _node.MacRJ45 = _node.MacAddress;
             _node.powerStatus = await MdaCommand.Instance.AyncReadByFunc(_node.modelName,_node.IPAddress,
                                         "Power",_node.powerStatus, _tokenSource, 8000);
+            // The error state, one of the ledErrorMapping texts or "N/A" without an error.
+            _node.errorWarning = await MdaCommand.Instance.AyncReadByFunc(_node.modelName, _node.IPAddress, "Error", _node.errorWarning, _tokenSource);
             // SubType is reset from the model JSON on every pass. For combo subtypes the device is
             // then asked again, and only an exact "ANDROID" reply changes it to "Android".
             _node.SubType = Util.GetSubTypeFromJson(_node.modelName);

@@ -34,9 +34,9 @@ namespace mdaTool.pop
             LabelDeviceName.Content = schedule.DeviceName;
 
             var dateString = schedule.DeviceTime;
-            // DateTime.Parse uses the current culture and throws FormatException if DeviceTime
-            // doesn't parse.
-            var dateTime = DateTime.Parse(dateString);
+            // DateTime.Parse uses the current culture. If the device clock is unknown ("n/a"),
+            // the dialog starts from the PC clock.
+            var dateTime = dateString != "n/a" ? DateTime.Parse(dateString) : DateTime.Now;
 
             CalendarOnDevice.DisplayDate = dateTime;
             // Date part only, so the calendar selects the whole day and TextBoxDate shows it as
