@@ -533,10 +533,18 @@ namespace mdaTool
                 }))
                 {
                     added = true;
-                    // A new error is mailed once when the alert of its category is on.
+                    // A new error is mailed once when the alert of its category is on; a mail that
+                    // can't be built from the saved settings is logged and polling goes on.
                     if (MdaCommand.Instance.ledErrorMapping.ContainsKey(node.errorWarning) && EmailAlert.CheckError(node.errorWarning))
                     {
-                        EmailAlert.sendEmailToReceivers("Device: " + node.DeviceName + "\nIP: " + node.IPAddress + "\nError: " + node.errorWarning, "Device error: " + node.errorWarning);
+                        try
+                        {
+                            EmailAlert.sendEmailToReceivers("Device: " + node.DeviceName + "\nIP: " + node.IPAddress + "\nError: " + node.errorWarning, "Device error: " + node.errorWarning);
+                        }
+                        catch (Exception ex)
+                        {
+                            Util.Log("Alert mail " + node.DeviceName + " (" + node.IPAddress + "): " + ex.Message);
+                        }
                     }
                 }
             }
