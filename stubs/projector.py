@@ -125,7 +125,7 @@ class FirmwareHandler(socketserver.BaseRequestHandler):
                 ok = size is not None and page >= 1 and sum(data) & 0xFF == message[8]
                 if ok:
                     image[page] = data
-                reply = result(cmd, ok)
+                reply = frame(cmd, [page >> 8, page & 0xFF, 0x00, 0x00 if ok else 0x01])
             elif cmd == 0x000D:
                 received = b"".join(image[page] for page in sorted(image))
                 ok = (size is not None and len(received) == size and sorted(image) == list(range(1, len(image) + 1))

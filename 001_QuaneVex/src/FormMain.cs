@@ -224,6 +224,7 @@ namespace QuaneVex
                         case ENUM_CJOB4TRANFER_WORK_TYPE.ENUM_CJOB4TRANFER_WORK_TYPE_UPDATE_MESSAGE:
                             string text = (string)row.Cells[3].Value;
                             row.Cells[3].Value = (text == "" ? "" : text + Environment.NewLine) + Marshal.PtrToStringUni(m.LParam);
+                            Marshal.FreeHGlobal(m.LParam);
                             break;
                         default:
                             row.Cells[1].Value = StatusText[m.Msg - (int)ENUM_CJOB4TRANFER_WORK_TYPE.ENUM_CJOB4TRANFER_WORK_TYPE_START];

@@ -135,9 +135,9 @@ namespace QuaneVex
         }
 
         /// <summary>
-        /// Returns 0 for an OK reply and 1 for an NG reply. A bad header or trailer, or an unknown
-        /// command, also returns 0. Command 0x00E0 always returns 1, and GetFlashInfo takes that 1
-        /// as the sign that flash data arrived.
+        /// Returns 0 for an OK reply and 1 for an NG reply. A bad header or trailer returns -1, and
+        /// an unknown command returns 0. Command 0x00E0 always returns 1, and GetFlashInfo takes
+        /// that 1 as the sign that flash data arrived.
         /// </summary>
         public static int CheckReceiveData(byte[] ClientSock)
         {
@@ -149,7 +149,7 @@ namespace QuaneVex
             if (ClientSock[0] != 0x4b || ClientSock[1] != 0xAC || ClientSock[size] != 0xC8 )
             {
                 //Command formt error.
-                return err;
+                return -1;
             }
 
             // The command is read big-endian from bytes 4 and 5. For example, 00 F1 gives 241.
@@ -195,7 +195,7 @@ namespace QuaneVex
                 case 241:        //0x00F1 Send flash content
                     //Response OK: 4B AC 00 07 00 F1 page 0000 C8 
                     //Response NG: 4B AC 00 07 00 F1 page 0001 C8 
-                    if (ClientSock[6] != 0 || ClientSock[7] != 0)
+                    if (ClientSock[8] != 0 || ClientSock[9] != 0)
                     {
                         err = 1;
                     }
@@ -335,11 +335,10 @@ namespace QuaneVex
             if (lptr != IntPtr.Zero)
             {
                 IntPtr wparam = new IntPtr(Projector.Rows);
-                GCHandle RxMsg = GCHandle.Alloc(("MfgID: " + Device_ID + " / DevID: " + Mode), GCHandleType.Pinned);
-                IntPtr lparam = RxMsg.AddrOfPinnedObject();
+                // The window frees this copy of the text once it has read it.
+                IntPtr lparam = Marshal.StringToHGlobalUni("MfgID: " + Device_ID + " / DevID: " + Mode);
                 int Temp1 = 10008;
                 PostMessage(lptr, Temp1, wparam, lparam);
-                RxMsg.Free();
             }
 
             int tempflashsize = 0;
@@ -399,11 +398,9 @@ namespace QuaneVex
                 if (lptr != IntPtr.Zero)
                 {
                     IntPtr wparam = new IntPtr(Projector.Rows);
-                    GCHandle RxMsg = GCHandle.Alloc(("Read projector flash size error !!"), GCHandleType.Pinned);
-                    IntPtr lparam = RxMsg.AddrOfPinnedObject();
+                    IntPtr lparam = Marshal.StringToHGlobalUni("Read projector flash size error !!");
                     int Temp1 = 10008 ;
                     PostMessage(lptr, Temp1, wparam, lparam);
-                    RxMsg.Free();
                 }
                 return -2;
             }
@@ -411,11 +408,9 @@ namespace QuaneVex
             if (lptr != IntPtr.Zero)
             {
                 IntPtr wparam = new IntPtr(Projector.Rows);
-                GCHandle RxMsg = GCHandle.Alloc(("Projector Flash Size : " + tempflashsize + " Mb."), GCHandleType.Pinned);
-                IntPtr lparam = RxMsg.AddrOfPinnedObject();
+                IntPtr lparam = Marshal.StringToHGlobalUni("Projector Flash Size : " + tempflashsize + " Mb.");
                 int Temp1 = 10008;
                 PostMessage(lptr, Temp1, wparam, lparam);
-                RxMsg.Free();
             }
 
             // The size is sent as two big-endian bytes. For example, 128 gives 00 80. Values above
@@ -589,21 +584,17 @@ namespace QuaneVex
             if (lptr != IntPtr.Zero)
             {
                 IntPtr wparam = new IntPtr(Projector.Rows);
-                GCHandle RxMsg = GCHandle.Alloc(("IMGSize : " + sdata1.ToString() + " / Checksum : " + sdata2.ToString() + "."), GCHandleType.Pinned);
-                IntPtr lparam = RxMsg.AddrOfPinnedObject();
+                IntPtr lparam = Marshal.StringToHGlobalUni("IMGSize : " + sdata1.ToString() + " / Checksum : " + sdata2.ToString() + ".");
                 int Temp1 = 10008 ;
                 PostMessage(lptr, Temp1, wparam, lparam);
-                RxMsg.Free();
             }
 
             if (lptr != IntPtr.Zero)
             {
                 IntPtr wparam = new IntPtr(Projector.Rows);
-                GCHandle RxMsg = GCHandle.Alloc(("Earse Flash memory......."), GCHandleType.Pinned);
-                IntPtr lparam = RxMsg.AddrOfPinnedObject();
+                IntPtr lparam = Marshal.StringToHGlobalUni("Earse Flash memory.......");
                 int Temp1 = 10008 ;
                 PostMessage(lptr, Temp1, wparam, lparam);
-                RxMsg.Free();
             }
 
             binaryReader.Close();
@@ -699,8 +690,7 @@ namespace QuaneVex
 
 		/// <summary>
 		/// Runs the whole update for one projector on the calling thread and blocks on each step.
-		/// Every exit posts a window message. Exits after the connection is made also shut the
-		/// socket down, except the outer catch.
+		/// Every exit posts a window message and closes the socket.
 		/// </summary>
 		public static void SendFile(String fileName, ProjectorObject Projector, int BootloaderSize)
 		{
@@ -712,6 +702,7 @@ namespace QuaneVex
             connectDone[Projector.Index] = new ManualResetEvent (false);
             sendDone[Projector.Index] = new ManualResetEvent(false);
             receiveDone[Projector.Index] = new ManualResetEvent(false);
+            Socket ClientSock = null;
 
 			try
 			{
@@ -725,7 +716,7 @@ namespace QuaneVex
 
                 IPEndPoint remoteEP = new IPEndPoint(Projector.ipAddress, Port); 
 
-                Socket ClientSock = new Socket(AddressFamily.InterNetwork,SocketType.Stream, ProtocolType.Tcp ); 
+                ClientSock = new Socket(AddressFamily.InterNetwork,SocketType.Stream, ProtocolType.Tcp ); 
  
                 StateObject ConnectState = new StateObject();
                 ConnectState.workSocket = ClientSock;
@@ -737,13 +728,14 @@ namespace QuaneVex
 				ClientSock.BeginConnect( remoteEP, 
 					new AsyncCallback(ConnectCallback), ConnectState); 
 				// The connect wait is 10 seconds. A failed connect also ends here, because
-				// ConnectCallback only signals on success. The socket is not closed on this path.
+				// ConnectCallback only signals on success.
 				if(!connectDone[Projector.Index].WaitOne(new TimeSpan(0, 0, 0, 10)))
 				{
                     IntPtr wparam1 = new IntPtr(Projector.Rows);
                     IntPtr lparam1 = new IntPtr(Projector.Index);
                     int Temp2 = 10014 ;
                     PostMessage(lptr, Temp2, wparam1, lparam1);
+                    ClientSock.Close();
                     return;
 				}
 
@@ -801,8 +793,7 @@ namespace QuaneVex
                     IntPtr lparam1 = new IntPtr(Projector.Index);
                     int Temp2 = 0 ;
 
-                    // Other non-zero values, such as 1 for an NG reply, post no specific message
-                    // but still close the socket.
+                    // Other non-zero values, such as 1 for an NG reply, post the flash setting error.
                     switch (iret)
                     {
                         case -1:
@@ -815,6 +806,7 @@ namespace QuaneVex
                             break;
                         case -4:
                         case -3:
+                        default:
                             Temp2 = 10010;
                             PostMessage(lptr, Temp2, wparam1, lparam1);
                             break;
@@ -1032,8 +1024,7 @@ namespace QuaneVex
                     return;
                 }
 
-                // When lptr is zero, the success message is not posted and the socket is not shut
-                // down on this path.
+                // When lptr is zero, the success message is not posted.
                 if (lptr != IntPtr.Zero)
                 {
                     curMsg = "Firmware Transfer success.";
@@ -1041,19 +1032,19 @@ namespace QuaneVex
                     IntPtr lparam1 = new IntPtr(Projector.Index);
                     int Temp2 = 10007 ;
                     PostMessage(lptr, Temp2, wparam1, lparam1);
-
-                        try
-                        {
-                            ClientSock.Shutdown(SocketShutdown.Both);
-                            ClientSock.Close();
-                            ClientSock = null;
-                        }
-                        catch (Exception e3)
-                        {
-                            Console.WriteLine(e3.ToString());
-                        } 
-                    return;
                 }
+
+                try
+                {
+                    ClientSock.Shutdown(SocketShutdown.Both);
+                    ClientSock.Close();
+                    ClientSock = null;
+                }
+                catch (Exception e3)
+                {
+                    Console.WriteLine(e3.ToString());
+                } 
+                return;
             }
 			catch (Exception)
 			{
@@ -1061,6 +1052,10 @@ namespace QuaneVex
                 IntPtr lparam1 = new IntPtr(Projector.Index);
                 int Temp2 = 10015;
                 PostMessage(lptr, Temp2, wparam1, lparam1);
+                if (ClientSock != null)
+                {
+                    ClientSock.Close();
+                }
 				return;
             }
 		}

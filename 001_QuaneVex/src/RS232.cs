@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Text;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace QuaneVex
@@ -60,8 +61,8 @@ namespace QuaneVex
         static byte[] PJLINK_POWEROFF = { 0x25, 0x31, 0x50, 0x4F, 0x57, 0x52, 0x20, 0x30, 0xD };
 
         /// <summary>
-        /// These events are static and shared by every call, so commands must run one at a time or
-        /// one call's signal can release another call's wait.
+        /// These events are static and shared by every call, so SendCommand runs one call at a time
+        /// or one call's signal could release another call's wait.
         /// </summary>
         private static ManualResetEvent connectDone = new ManualResetEvent(false);
         private static ManualResetEvent sendDone = new ManualResetEvent(false);
@@ -197,6 +198,7 @@ namespace QuaneVex
             return strReceive;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static string SendCommand(IPAddress ipAddress, int Command)
         {
             // Establish the remote endpoint for the socket.
@@ -214,6 +216,7 @@ namespace QuaneVex
             // for the error words.
             if (!connectDone.WaitOne(new TimeSpan(0, 0, 0, 3)))  // wait for up to 3 seconds to connect.
             {                 
+                 Client.Close();
                  return "CONNECT ERROR.";
             };
 
@@ -299,6 +302,7 @@ namespace QuaneVex
             catch (SocketException)
             {
                 // A failed connect gives an empty string rather than an exception.
+                tcpClient.Close();
                 return ("");
             }
 

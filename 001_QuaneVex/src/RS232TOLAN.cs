@@ -239,7 +239,10 @@ namespace QuaneVex
             client.BeginConnect(remoteEP, new AsyncCallback(ConnectCallback), so);
 
             if (connectDone[index].WaitOne(new TimeSpan(0, 0, 0, 10)) == false)
+            {
+                client.Close();
                 return "CONNECT ERROR.";
+            }
 
             curMsg = "Ask Projector into download mode...";
 

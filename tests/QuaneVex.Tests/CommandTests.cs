@@ -10,15 +10,16 @@ namespace QuaneVex.Tests
     {
         /// <summary>
         /// Plays the projector on 127.0.0.1:8000 for one request: returns the request text and
-        /// answers with reply.
+        /// answers with reply after delay milliseconds.
         /// </summary>
-        static async Task<string> Projector(TcpListener listener, string reply)
+        static async Task<string> Projector(TcpListener listener, string reply, int delay = 0)
         {
             using (TcpClient client = await listener.AcceptTcpClientAsync())
             {
                 NetworkStream stream = client.GetStream();
                 byte[] buffer = new byte[256];
                 int read = await stream.ReadAsync(buffer, 0, buffer.Length);
+                await Task.Delay(delay);
                 byte[] answer = Encoding.ASCII.GetBytes(reply);
                 await stream.WriteAsync(answer, 0, answer.Length);
                 return Encoding.ASCII.GetString(buffer, 0, read);
@@ -65,6 +66,31 @@ namespace QuaneVex.Tests
             Assert.Equal("*modelname=?#", request);
             Assert.Equal("*POW=OFF#", Exchange("*POW=OFF#", () => RS232.AyncSendCommand(IPAddress.Loopback, "*pow=?#").Result, out request));
             Assert.StartsWith("*pow=?#", request);
+        }
+
+        [Fact]
+        public async Task CommandsSentTogetherEachGetTheirOwnReply()
+        {
+            TcpListener slow = new TcpListener(IPAddress.Loopback, 8000);
+            TcpListener fast = new TcpListener(IPAddress.Parse("127.0.0.2"), 8000);
+            slow.Start();
+            fast.Start();
+            try
+            {
+                Task projectors = Task.WhenAll(Projector(slow, "*POW=ON#", 1000), Projector(fast, "*POW=OFF#"));
+                int status = (int)ENUM_CJOB4RS232_WORK_TYPE.ENUM_CJOB4RS232_TYPE_POWERSTATUS;
+                Task<string> first = Task.Run(() => RS232.SendCommand(IPAddress.Loopback, status));
+                await Task.Delay(300);
+                Task<string> second = Task.Run(() => RS232.SendCommand(IPAddress.Parse("127.0.0.2"), status));
+                Assert.Equal("*POW=ON#", await first);
+                Assert.Equal("*POW=OFF#", await second);
+                await projectors;
+            }
+            finally
+            {
+                slow.Stop();
+                fast.Stop();
+            }
         }
 
         [Fact]
