@@ -607,7 +607,7 @@ namespace mdaTool
                                 _powerOffTime = _powerOffTime.AddMonths(1);
                             }
                         }
-                        else if (Info.Frequency == "Custom")
+                        else if (Info.Frequency == "Custom" || Info.Frequency == "4")
                         {
                             _powerOffTime = CountCustomTime(start);
                         }
@@ -677,6 +677,9 @@ namespace mdaTool
 
                         if (_powerOnTime == nowTime)
                         {
+                            // Cleared before the first await, so ticks later in this minute,
+                            // while commands are still going out, do not send them again.
+                            _powerOnTime = DateTime.MaxValue;
                             foreach (var device in this.Info.DeviceList)
                             {
                                 // Devices of type "projector" or "wps" get the brand-specific
@@ -687,13 +690,13 @@ namespace mdaTool
                                 {
                                     if (device.Brand == "ZallaRo")
                                     {
-                                        Util.Log($"ZallaRo projector _powerOnTime is {_powerOnTime}");
+                                        Util.Log($"ZallaRo projector _powerOnTime is {nowTime}");
                                         await MdaCommand.Instance.AyncSend(device.Model, "Power", "On", device.IP, 8000);
                                     }
                                     else
                                     {
                                         // not zallaro projector
-                                        Util.Log($"NonZallaRo projector _powerOnTime is {_powerOnTime}");
+                                        Util.Log($"NonZallaRo projector _powerOnTime is {nowTime}");
                                         await MdaCommand.Instance.PJLinkSetPowerOn(device.IP);
                                     }
                                 }
@@ -701,33 +704,34 @@ namespace mdaTool
                                 {
                                     // A ping answer within 1500 ms decides between sending the
                                     // power command and Wake-on-LAN, which is used only when the
-                                    // device has it enabled.
-                                    Ping pingSender = new Ping();
-                                    //not projector
-                                    //try ping
-                                    PingReply reply = await pingSender.SendPingAsync(device.IP, 1500);
-
-                                    if (reply.Status == IPStatus.Success)
+                                    // device has it enabled. A failed ping, command or wake is
+                                    // logged and the loop goes on to the next device.
+                                    try
                                     {
-                                        //ping success => send Power on Command
-                                        try
+                                        using Ping pingSender = new Ping();
+                                        //not projector
+                                        //try ping
+                                        PingReply reply = await pingSender.SendPingAsync(device.IP, 1500);
+
+                                        if (reply.Status == IPStatus.Success)
                                         {
-                                            Util.Log($"not projector _powerOnTime is {_powerOnTime}");
+                                            //ping success => send Power on Command
+                                            Util.Log($"not projector _powerOnTime is {nowTime}");
                                             await MdaCommand.Instance.SetCommand(device.Model, "power", "ON", device.IP, "", "", 4660);
                                         }
-                                        catch
+                                        else if (device.WakeOnLAN)
                                         {
-                                            Util.Log(device.DeviceType + " power on fail");
+                                            await Communication.WakeOnLAN(device.MacAddress, device.IP);
+                                            Util.Log(device.IP + " Wake On LAN");
+                                        }
+                                        else
+                                        {
+                                            Util.Log("Do nothing : Ping fail but not support Wake On LAN");
                                         }
                                     }
-                                    else if (device.WakeOnLAN)
+                                    catch
                                     {
-                                        await Communication.WakeOnLAN(device.MacAddress, device.IP);
-                                        Util.Log(device.IP + " Wake On LAN");
-                                    }
-                                    else
-                                    {
-                                        Util.Log("Do nothing : Ping fail but not support Wake On LAN");
+                                        Util.Log(device.DeviceType + " power on fail");
                                     }
                                 }
                             }
@@ -736,6 +740,7 @@ namespace mdaTool
                         // times fall in the same minute sends both.
                         if (_powerOffTime == nowTime)
                         {
+                            _powerOffTime = DateTime.MaxValue;
                             foreach (var device in this.Info.DeviceList)
                             {
                                 // Power-off does not ping first; a failed SetCommand on a
@@ -745,13 +750,13 @@ namespace mdaTool
                                     if (device.Brand == "ZallaRo")
                                     {
                                         //zallaro projector
-                                        Util.Log($"ZallaRo projector _powerOffTime is {_powerOffTime}");
+                                        Util.Log($"ZallaRo projector _powerOffTime is {nowTime}");
                                         await MdaCommand.Instance.AyncSend(device.Model, "Power", "Off", device.IP, 8000);
                                     }
                                     else
                                     {
                                         //not zallaro projector
-                                        Util.Log($"NonZallaRo projector _powerOffTime is {_powerOffTime}");
+                                        Util.Log($"NonZallaRo projector _powerOffTime is {nowTime}");
                                         await MdaCommand.Instance.PJLinkSetPowerOff(device.IP);
                                     }
                                 }
@@ -761,7 +766,7 @@ namespace mdaTool
                                     try
                                     {
                                         //try to send PowerOff command
-                                        Util.Log($"not projector _powerOffTime is {_powerOffTime}");
+                                        Util.Log($"not projector _powerOffTime is {nowTime}");
                                         await MdaCommand.Instance.SetCommand(device.Model, "power", "OFF", device.IP, "", "", 4660);
                                     }
                                     catch

@@ -109,8 +109,8 @@ namespace mdaTool
         }
 
         /// <summary>
-        /// Reads the whole file into one buffer sized to source.Length, then rewinds the source so
-        /// the caller can reuse it.
+        /// Reads the file into one buffer sized to source.Length and sends the bytes that read
+        /// returned, then rewinds the source so the caller can reuse it.
         /// </summary>
         public static async Task<bool> SendFileAsync(FileStream source, TcpClient tmpTcpClient)
         {
@@ -122,9 +122,9 @@ namespace mdaTool
                 if (ns.CanWrite && source.CanRead)
                 {
                     var bytes = new Byte[source.Length];
-                    await source.ReadAsync(bytes, 0, bytes.Length);
+                    var count = await source.ReadAsync(bytes, 0, bytes.Length);
                     source.Seek(0, SeekOrigin.Begin);
-                    ns.Write(bytes, 0, bytes.Length);
+                    ns.Write(bytes, 0, count);
                     isSuccess = true;
                 }
                 Util.Log("SendFile OK!");
@@ -240,7 +240,7 @@ namespace mdaTool
                 byte byte_07 = Convert.ToByte(Convert.ToInt32(ct2, 16));
                 buf[7] = byte_07;
 
-                return RS232.Convert2ASCII(await Send(ip, buf, port));
+                return await SendCommand(ip, buf, port);
             }
             return "Command Length is not matched";
 
@@ -392,7 +392,7 @@ namespace mdaTool
         public static async Task<Int32> WakeOnLAN(string macAddress, string ipAddress)
         {
             /// WOL packet is sent over UDP to the subnet broadcast address (x.x.x.255) on port 40000.
-            UdpClient client = new UdpClient();
+            using UdpClient client = new UdpClient { EnableBroadcast = true };
 
             String[] macDigits = null;
 

@@ -37,9 +37,9 @@ namespace mdaTool
 
         }
 
-        public void GetIsDraging(DependencyObject item, bool value)
+        public bool GetIsDraging(DependencyObject item)
         {
-            item.GetValue(isDragingProperty);
+            return (bool)item.GetValue(isDragingProperty);
 
         }
 

@@ -26,8 +26,8 @@ namespace mdaTool
         public EmailAlert()
         {
             InitializeComponent();
-            this.DataContext = this;
             People = new ObservableCollection<EmailReceiver>();
+            this.DataContext = this;
             // Both loaders use named controls and People, so they must run after
             // InitializeComponent and after People is created.
             loadEmailRecivers();
@@ -218,7 +218,7 @@ namespace mdaTool
             showSentTestResult(true);
         }
 
-        public static void SendEmail(MailMessage mail, SmtpClient smtp, string subject = "Hello")
+        public static bool SendEmail(MailMessage mail, SmtpClient smtp, string subject = "Hello")
         {            
             try
             {
@@ -230,7 +230,9 @@ namespace mdaTool
                 mail.Priority = MailPriority.Normal;    //发送优先级
 
                 // Set the method that is called back when the send operation ends.
+                smtp.SendCompleted += (sender, e) => { mail.Dispose(); smtp.Dispose(); };
                 smtp.SendAsync(mail, "MDA");
+                return true;
 
             }
             catch (Exception e1) when (e1 is SmtpException || e1 is InvalidOperationException)
@@ -238,6 +240,9 @@ namespace mdaTool
                 string sendError = "Mail cannot be sent because of the server problem:";
                 sendError += e1.Message;
                 Console.WriteLine("[{0}] ", sendError);
+                mail.Dispose();
+                smtp.Dispose();
+                return false;
 
             }
         }
@@ -283,7 +288,10 @@ namespace mdaTool
 
             smtp.Credentials = new NetworkCredential(email, password);
             smtp.SendCompleted += new SendCompletedEventHandler(SendCompletedCallback);
-            SendEmail(mail, smtp, "Hello");
+            if (!SendEmail(mail, smtp, "Hello"))
+            {
+                showSentTestResult(false);
+            }
         }
 
         /// <summary>

@@ -247,7 +247,7 @@ namespace mdaTool
                                             //otherwise, use Version to make comparison
                                             if (regex.IsMatch(deviceVersion) && regex.IsMatch(updateVersion))
                                             {
-                                                update = (long.Parse(deviceVersion) > long.Parse(updateVersion));
+                                                update = (long.Parse(deviceVersion) >= long.Parse(updateVersion));
                                             }
                                             else
                                             {
@@ -286,6 +286,7 @@ namespace mdaTool
                                 }
                             }
                         }
+                        IsUpdating = false;
                         Util.FWScheduleUpdate.UpdateFWScheduleSettings();
                     }
 
@@ -340,12 +341,14 @@ namespace mdaTool
 					else
 					{
 						Util.Log("result_code: " + cloudFirmwareResponse["result_code"]);
+						_clientCommunicater.StopListenClient();
 						return false;
 					}
 				}
 				catch (Exception ex)
 				{
 					Util.Log("Schedule local fw update Stop : " + ex.Message);
+					_clientCommunicater.StopListenClient();
 					showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
 					return false;
 				}
@@ -368,6 +371,12 @@ namespace mdaTool
 						.ContinueWith((task) => { return task.Exception?.ToString(); });
 
 					Util.Log("[Cloud]fm download is " + (string.IsNullOrEmpty(webDownloadResult) ? "success" : webDownloadResult));
+					if (!string.IsNullOrEmpty(webDownloadResult))
+					{
+						_clientCommunicater.StopListenClient();
+						showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
+						return false;
+					}
 				}
 
 				try
@@ -381,7 +390,7 @@ namespace mdaTool
 						{ "ip", Util.LocalIP },
 						{ "size", fileInfo.Length.ToString() },
 					};
-					Ping pingSender = new Ping();
+					using Ping pingSender = new Ping();
 					var reply = await pingSender.SendPingAsync(node.IPAddress, 1500);
 
 					if (reply.Status == IPStatus.Success)
@@ -390,6 +399,7 @@ namespace mdaTool
 						if (sendFile != "OK")
 						{
 							Util.Log("TranslateFileToClient :" + sendFile);
+							_clientCommunicater.StopListenClient();
 							showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
 							return false;
 						}
@@ -397,6 +407,7 @@ namespace mdaTool
 					else
 					{
 						Util.Log("Schedule local fw update ping fail");
+						_clientCommunicater.StopListenClient();
 						showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
 						return false;
 					}
@@ -404,6 +415,7 @@ namespace mdaTool
 				catch(Exception ex)
 				{
 					Util.Log("Schedule local fw update Stop : " + ex.Message);
+					_clientCommunicater.StopListenClient();
 					showErrorDialog(CultureHelper.Translate("Device_Update_Failed"), CultureHelper.Translate("Device_Update_is_not_accomplished_No_change_has_been_made_Please_try_again"));
 					return false;
 				}

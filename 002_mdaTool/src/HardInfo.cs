@@ -14,7 +14,10 @@ namespace mdaTool
 			{
 				try
 				{
-					_managementObject = searcher.Get().Cast<ManagementObject>();
+					using (var collection = searcher.Get())
+					{
+						_managementObject = collection.Cast<ManagementObject>().ToList();
+					}
 				}
 				catch
 				{

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace mdaTool
 {
@@ -253,10 +254,9 @@ namespace mdaTool
             _jsonData.Add(new JProperty("schedule_hash_id", schedule.ScheduleHashId));
             // The enabled flag is sent as the string "1" or "0", not as a boolean.
             _jsonData.Add(new JProperty("enabled", schedule.IsChecked ? "1" : "0"));
-            // 24-hour time, e.g. 18:30. The ':' in a custom format is replaced by the current
-            // culture's time separator.
-            _jsonData.Add(new JProperty("power_on", schedule.Info.PowerOnTime.ToString("HH:mm")));
-            _jsonData.Add(new JProperty("power_off", schedule.Info.PowerOffTime.ToString("HH:mm")));
+            // 24-hour time, e.g. 18:30, with ':' whatever the current culture's time separator.
+            _jsonData.Add(new JProperty("power_on", schedule.Info.PowerOnTime.ToString("HH:mm", CultureInfo.InvariantCulture)));
+            _jsonData.Add(new JProperty("power_off", schedule.Info.PowerOffTime.ToString("HH:mm", CultureInfo.InvariantCulture)));
             _jsonData.Add(new JProperty("freq", schedule.Info.Frequency.ToLower()));
             // WeekNum is sent under the name repeat_interval.
             _jsonData.Add(new JProperty("repeat_interval", schedule.Info.WeekNum));

@@ -83,6 +83,7 @@ namespace mdaTool
                     settings.OFFLineSetting = new OFFLineSettings();
                     settings.OFFLineSetting.SettingList = new List<OFFLineSetting>();
                 }
+                settings.OFFLineSetting.SettingList ??= new List<OFFLineSetting>();
 
                 List<OFFLineSetting> tempList;
 

@@ -194,6 +194,7 @@ namespace mdaTool
             // Timeout 1 sec.
             if( !connectDone.WaitOne(new TimeSpan(0, 0, 0, 1)) )
             {
+                client.Close();
                 return "CONNECT ERROR.";
             }
 
@@ -289,12 +290,14 @@ namespace mdaTool
 
                 if (task == timeout)
                 {
+                    client.Close();
                     return "";
                 }
             }
             catch(SocketException e)
             {
                 Util.Log(ip + " " + e.Message);
+                client.Close();
                 return "";
             }
 
@@ -342,12 +345,14 @@ namespace mdaTool
 
                 if (task == timeout)
                 {
+                    client.Close();
                     return "";
                 }
             }
             catch (SocketException e)
             {
                 Util.Log(ip + " " + e.Message);
+                client.Close();
                 return "";
             }
 
@@ -396,12 +401,14 @@ namespace mdaTool
 
                 if (task == timeout)
                 {
+                    client.Close();
                     return "";
                 }
             }
             catch (SocketException e)
             {
                 Util.Log(ip + " " + e.Message);
+                client.Close();
                 return "";
             }
 

@@ -65,6 +65,10 @@ namespace mdaTool.Tests
 
             var unknown = new APIAdapter(Util.LocalAgentID(true) + "/FFFFFFFFFFFF/status/get", "{}", nodes).getTopicInformation();
             Assert.Equal(("status", "N/A"), (unknown.Operation, unknown.IPAddress));
+
+            // One "/" after the device id: too short to parse, so the fields keep "N/A".
+            var short1 = new APIAdapter(Util.LocalAgentID(true) + "/SNP/status", "{}", nodes).getTopicInformation();
+            Assert.Equal(("N/A", "N/A", "N/A"), (short1.DeviceUId, short1.Operation, short1.Action));
         }
 
         [Fact]

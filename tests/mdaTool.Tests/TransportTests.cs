@@ -53,6 +53,8 @@ namespace mdaTool.Tests
             Assert.Equal(new byte[] { 0x38, 0x30, 0x31, 0x73, 0x12, 0x30, 0x31, 0x32, 0x0D }, got);
 
             Assert.Equal("Command Length is not matched", await Communication.DirectSendCommand("127.0.0.1", "7312303132", port));
+            // Nothing listening: "".
+            Assert.Equal("", await Communication.DirectSendCommand("127.0.0.1", "xxxxxx7312303132zz", port));
         }
 
         [Fact]
@@ -148,6 +150,8 @@ namespace mdaTool.Tests
                 Assert.Equal(Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(mac, 16).SelectMany(m => m)), packet);
             }
             await Assert.ThrowsAsync<ArgumentException>(() => Communication.WakeOnLAN("00:11:22", "127.0.0.1"));
+            // 127.255.255.255 is a real broadcast address, which the socket must be allowed to use.
+            Assert.Equal(102, await Communication.WakeOnLAN("00:11:22:AA:bb:cc", "127.255.255.1"));
         }
     }
 }

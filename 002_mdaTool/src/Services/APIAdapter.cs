@@ -171,8 +171,9 @@ namespace mdaTool.Services
                 var top = _topic.Substring(_topic.IndexOf(localAgentId) + localAgentId.Length + 1);
                 int _end = top.IndexOf("/");
                 int _start2 = top.LastIndexOf("/");
-                // When the remainder has no "/" after its first character, the fields keep "N/A".
-                if (_end > 0 && _start2 > 0)
+                // When the remainder has fewer than two "/" after its first character, the fields
+                // keep "N/A".
+                if (_end > 0 && _start2 > _end)
                 {
                     _topicInfo.DeviceUId = top.Substring(0, _end);
                     _topicInfo.Operation = top.Substring(_end + 1, _start2 - _end - 1);

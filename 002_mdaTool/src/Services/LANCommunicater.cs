@@ -185,6 +185,7 @@ namespace mdaTool.Services
                     items.StopTimer();
 
                     Util.ActionBarSchedule.ScheduleList.Remove(items);
+                    Util.ActionBarSchedule.HashIdList.Remove(schedule_hash_id);
                 }
                 else
                 {
@@ -210,20 +211,20 @@ namespace mdaTool.Services
             }
             else
             {
-                Util.ActionBarSchedule.HashIdList.Add(schedule_hash_id);
-
                 if (isStop)
                 {
-                    ActionBarSchedule.Schedule items = Util.ActionBarSchedule.ScheduleList.First(delegate (ActionBarSchedule.Schedule schedule)
+                    // A schedule loaded from settings can match; an unknown id has nothing to stop.
+                    ActionBarSchedule.Schedule items = Util.ActionBarSchedule.ScheduleList.FirstOrDefault(delegate (ActionBarSchedule.Schedule schedule)
                     { return schedule.ScheduleHashId == schedule_hash_id; });
 
                     Util.Log("ScheduleSet delete hash id:" + schedule_hash_id);
-                    items.StopTimer();
+                    items?.StopTimer();
 
                     Util.ActionBarSchedule.ScheduleList.Remove(items);
                 }
                 else
                 {
+                    Util.ActionBarSchedule.HashIdList.Add(schedule_hash_id);
                     ScheduleInfo scheduleInfo = new ScheduleInfo();
 
                     bool isChecked = (((JValue)item["enabled"]).ToString() == "1");

@@ -116,6 +116,7 @@ namespace mdaTool.actionbar
                 OnPropertyChanged("OnlyShowProjector");
                 OnPropertyChanged("OnlyNotShowProjectorRowHight");
                 OnPropertyChanged("OnlyShowProjectorInNotCN");
+                OnPropertyChanged("OnlyShowForMonitor");
 
             }
         }

@@ -89,6 +89,7 @@ namespace mdaTool.pop
 
             TextBox.Visibility = hasTextBox ? Visibility.Visible : Visibility.Collapsed;
             LeftButton.Width = leftButtonWidth;
+            RightButton.Width = righttButtonWidth;
             LeftButton.Content = leftButtonContent;
             RightButton.Content = rightButtonContent;
         }

@@ -70,10 +70,10 @@ namespace mdaTool.pop
         public EditApplicationInfoPartial(APPInfo aPPInfo, List<string> installedDevices, int total)
         {
             InitializeComponent();
-            this.DataContext = this;
             _total = total;
             _installedDevices = installedDevices;
             _aPPInfo = aPPInfo;
+            this.DataContext = this;
         }
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)

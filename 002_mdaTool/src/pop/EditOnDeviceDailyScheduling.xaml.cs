@@ -86,7 +86,7 @@ namespace mdaTool.pop
             this.ScheduleInfo.IsPowerOff = (bool)CheckBoxPowerOff.IsChecked;
             this.ScheduleInfo.PowerOff = this.ScheduleInfo.IsPowerOff ? DateTime.Parse(DateTimeUpDownPowerOff.Value.ToString()).ToString("HH:mm") : "00:00";
 
-            this.ScheduleInfo.InputSource = ComboBoxInputSource.SelectedValue.ToString();
+            this.ScheduleInfo.InputSource = ComboBoxInputSource.SelectedValue?.ToString() ?? "NoChange";
             // The item Name ("EveryDay", "Weekday", "Weekend") is what the constructor matches on
             // reload.
             this.ScheduleInfo.Frequence = ((ComboBoxItem)ComboBoxRepeat.SelectedItem).Name;

@@ -21,8 +21,8 @@ namespace mdaTool.pop
         public ErrorReport()
         {
             InitializeComponent();
-            DataContext = this;
             ErrorList = new ObservableCollection<ErrorInfo>();
+            DataContext = this;
         }
 
         /// <summary>
@@ -58,11 +58,12 @@ namespace mdaTool.pop
                     using (StreamWriter sw = new StreamWriter(saveFileDialog.FileName))
                     {
                         sw.WriteLine("Name,Model,IP,Input,Error,Time");
+                        Func<string, string> csv = text => "\"" + text?.Replace("\"", "\"\"") + "\"";
                         foreach (var info in ErrorList)
                         {
-                            // Only Name is wrapped in double quotes, so a comma in a device name
-                            // stays in one field.
-                            sw.WriteLine("{0},{1},{2},{3},{4},{5}", "\"" + info.Name + "\"", info.Model, info.IP, info.Input, info.Error, info.Time);
+                            // Every field is wrapped in double quotes, its own quotes doubled, so
+                            // a comma or quote in a name or message stays in one field.
+                            sw.WriteLine("{0},{1},{2},{3},{4},{5}", csv(info.Name), csv(info.Model), csv(info.IP), csv(info.Input), csv(info.Error), csv(info.Time));
                         }
                     }
                 }

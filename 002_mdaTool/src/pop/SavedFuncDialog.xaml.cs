@@ -91,7 +91,7 @@ namespace mdaTool.pop
             // non-empty command, or a port other than 4352 on a non-IsZallaRo entry.
             if (_func.Command != "" || (!_func.IsZallaRo && _func.Port != 4352))
             {
-                string message = CultureHelper.Translate("Data_lost_Text1") + " \"" + _func.Name + "\" " + CultureHelper.Translate("Data_lost_Text1") + "\n\n" + CultureHelper.Translate("Data_lost_Text1");
+                string message = CultureHelper.Translate("Data_lost_Text1") + " \"" + _func.Name + "\".\n\n" + CultureHelper.Translate("Would_you_like_to_proceed") + "?";
 
                 Dialog dialog = new Dialog(CultureHelper.Translate("Title_Data_lost"), message, CultureHelper.Translate("BtnYes"), CultureHelper.Translate("BtnCancel"), false);
                 dialog.ShowDialog();

@@ -96,14 +96,15 @@ namespace mdaTool.pop
             LabelPowerOn.IsEnabled = (bool)CheckBoxPowerOn.IsChecked;
             DateTimeUpDownPowerOn.IsEnabled = (bool)CheckBoxPowerOn.IsChecked;
 
-            // At least one of power on and power off must be checked for Accept to be enabled.
+            // At least one of power on and power off must be checked, and the week count valid,
+            // for Accept to be enabled.
             if (CheckBoxPowerOn.IsChecked == false && CheckBoxPowerOff.IsChecked == false)
             {
                 ButtonAccept.IsEnabled = false;
             }
             else
             {
-                ButtonAccept.IsEnabled = true;
+                ButtonAccept.IsEnabled = int.TryParse(TextBoxWeekNum.Text, out int num) && num >= 1 && num <= 99;
             }
         }
 
@@ -118,7 +119,7 @@ namespace mdaTool.pop
             }
             else
             {
-                ButtonAccept.IsEnabled = true;
+                ButtonAccept.IsEnabled = int.TryParse(TextBoxWeekNum.Text, out int num) && num >= 1 && num <= 99;
             }
         }
 
@@ -126,8 +127,9 @@ namespace mdaTool.pop
         {
 
             // The week count must be a whole number from 1 to 99, otherwise Accept is disabled.
-            // This check runs whatever the frequency is.
-            if (int.TryParse((sender as TextBox)?.Text, out int num) && num >= 1 && num <= 99)
+            // This check runs whatever the frequency is. Accept also stays disabled while neither
+            // power on nor power off is checked.
+            if (int.TryParse((sender as TextBox)?.Text, out int num) && num >= 1 && num <= 99 && (CheckBoxPowerOn.IsChecked == true || CheckBoxPowerOff.IsChecked == true))
             {
                 ButtonAccept.IsEnabled = true;
             }
@@ -191,10 +193,11 @@ namespace mdaTool.pop
             // Every field is copied only here. Cancel leaves _info as passed in apart from the
             // "New" to "Once" change.
             _info.IsPowerOnChecked = (bool)CheckBoxPowerOn.IsChecked;
-            // Only HH:mm is shown, but the whole DateTime, including its date part, is stored.
-            _info.PowerOnTime = (DateTime)DateTimeUpDownPowerOn.Value;
+            // Only HH:mm is shown, but the whole DateTime, including its date part, is stored. A
+            // cleared time field keeps the stored time.
+            _info.PowerOnTime = DateTimeUpDownPowerOn.Value ?? _info.PowerOnTime;
             _info.IsPowerOffChecked = (bool)CheckBoxPowerOff.IsChecked;
-            _info.PowerOffTime = (DateTime)DateTimeUpDownPowerOff.Value;
+            _info.PowerOffTime = DateTimeUpDownPowerOff.Value ?? _info.PowerOffTime;
             _info.Frequency = ComboBoxFrequency.SelectedValue.ToString();
             _info.WeekNum = int.Parse(TextBoxWeekNum.Text);
             _info.IsSundayChecked = (bool)CheckBoxSunday.IsChecked;
